@@ -1,0 +1,126 @@
+namespace Evritix.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Threading;
+
+    using Evritix.Library;
+    using Evritix.WidgetBuilder;
+
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// Plays the phone in a test: a MobileDeviceConnectionManager with WidgetBuilderMobileDevice
+    /// bound, and a TcpClient and UdpClient on 127.0.0.1:58008. Dispose ends the device and stops
+    /// listening.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        private readonly TcpClient tcp;
+        private readonly StreamReader reader;
+        private readonly List<JObject> received = new List<JObject>();
+
+        public Phone()
+        {
+            Bindings.Bind<MobileDevice, WidgetBuilderMobileDevice>();
+            this.Manager = new MobileDeviceConnectionManager();
+            this.Manager.NewMobileDeviceConnection += (sender, args) => this.Device = (WidgetBuilderMobileDevice)args.MobileDevice;
+            this.Manager.BeginListening();
+            for (int attempt = 0; this.tcp == null; attempt++)
+            {
+                try
+                {
+                    this.tcp = new TcpClient("127.0.0.1", 58008);
+                }
+                catch (SocketException)
+                {
+                    if (attempt == 100)
+                    {
+                        throw;
+                    }
+
+                    Thread.Sleep(50);
+                }
+            }
+
+            this.tcp.ReceiveTimeout = 5000;
+            this.reader = new StreamReader(this.tcp.GetStream(), Encoding.UTF8);
+            Wait(() => this.Device != null);
+        }
+
+        public MobileDeviceConnectionManager Manager { get; private set; }
+
+        public WidgetBuilderMobileDevice Device { get; private set; }
+
+        /// <summary>
+        /// Waits up to five seconds for the condition.
+        /// </summary>
+        public static void Wait(Func<bool> condition)
+        {
+            if (!SpinWait.SpinUntil(condition, 5000))
+            {
+                throw new TimeoutException("Condition not met.");
+            }
+        }
+
+        /// <summary>
+        /// Returns the next item the library sends that matches, skipping the others; a line is a
+        /// JSON array of items.
+        /// </summary>
+        public JObject Next(Func<JObject, bool> match)
+        {
+            while (true)
+            {
+                int index = this.received.FindIndex(item => match(item));
+                if (index >= 0)
+                {
+                    JObject item = this.received[index];
+                    this.received.RemoveRange(0, index + 1);
+                    return item;
+                }
+
+                this.received.Clear();
+                foreach (JToken item in JArray.Parse(this.reader.ReadLine()))
+                {
+                    this.received.Add((JObject)item);
+                }
+            }
+        }
+
+        public JObject Next(string message)
+        {
+            return this.Next(item => (string)item["message"] == message);
+        }
+
+        public void Send(string line)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
+            this.tcp.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        public void Udp(string json)
+        {
+            using (var udp = new UdpClient())
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(json);
+                udp.Send(bytes, bytes.Length, "127.0.0.1", 58008);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (this.Device != null && this.Device.Active)
+            {
+                this.Send("{\"message\":\"disconnect\",\"type\":\"SYN\"}");
+                Wait(() => !this.Device.Active);
+            }
+
+            this.Manager.StopListening();
+            Wait(() => !this.Manager.Listening);
+            this.tcp.Close();
+        }
+    }
+}
