@@ -96,15 +96,41 @@ namespace Evritix.WidgetBuilder
     /// </param>
     public void RemoveWidgets(IEnumerable<Widget> widgets)
     {
-      // Each widget is taken off the inputs, outputs, sensors and widget table; no message goes to
-      // the phone.
+      // Each widget is taken off the tables its kind was added to and off the widget table, then
+      // the phone is told.
       foreach (Widget w in widgets)
       {
-        this.RemoveInput(w.Identifier);
-        this.RemoveOutput(w.Identifier);
-        this.RemoveSensor(w.Identifier);
-        this.widgets.Remove(w.Identifier);
+        this.ForgetWidget(w);
       }
+
+      this.SendMessage(new RemoveWidgetMessage(widgets));
+    }
+
+    /// <summary>
+    /// Takes a widget off the inputs, outputs or sensors, as its kind was added, and off the widget
+    /// table, without telling the phone.
+    /// </summary>
+    /// <param name="widget">
+    /// The widget to forget.
+    /// </param>
+    private void ForgetWidget(Widget widget)
+    {
+      if (widget is IInput)
+      {
+        this.RemoveInput(widget.Identifier);
+      }
+
+      if (widget is IOutput)
+      {
+        this.RemoveOutput(widget.Identifier);
+      }
+
+      if (widget is ISensor)
+      {
+        this.RemoveSensor(widget.Identifier);
+      }
+
+      this.widgets.Remove(widget.Identifier);
     }
 
     /// <summary>
@@ -130,7 +156,7 @@ namespace Evritix.WidgetBuilder
         // the duplicate key.
         if (this.widgets.ContainsKey(widget.Identifier))
         {
-          this.RemoveWidget(widget);
+          this.ForgetWidget(this.widgets[widget.Identifier]);
         }
 
         this.widgets.Add(widget.Identifier, widget);
