@@ -194,12 +194,14 @@ namespace Evritix.Library
             this.ProcessSensorData();
 
             var incomingData = new List<IDictionary<string, object>>();
-            // Loops only while bytes sit on the socket, so a line still on its way is read by a
-            // blocking ReadLine. A null line means the peer closed.
-            while (this.connection.StreamDataAvailable)
+            // Loops while bytes sit on the socket or lines read with them wait in the reader, so a
+            // line still on its way is read by a blocking ReadLine. A null line means the peer closed.
+            var lineRead = false;
+            while (this.connection.StreamDataAvailable || (lineRead && this.inStream.Peek() >= 0))
             {
                 try
                 {
+                    lineRead = true;
                     // A bad line is logged and skipped; the loop goes on with the next line.
                     var streamData = this.inStream.ReadLine();
                     if (streamData == null)

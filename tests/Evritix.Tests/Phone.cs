@@ -22,10 +22,19 @@ namespace Evritix.Tests
         private readonly TcpClient tcp;
         private readonly StreamReader reader;
         private readonly List<JObject> received = new List<JObject>();
+        private readonly TextWriter console = Console.Out;
+        private readonly StringWriter log = new StringWriter();
 
-        public Phone()
+        /// <param name="consoleLog">Binds ConsoleLogger and captures the console in Log.</param>
+        public Phone(bool consoleLog = false)
         {
             Bindings.Bind<MobileDevice, WidgetBuilderMobileDevice>();
+            if (consoleLog)
+            {
+                Bindings.Bind<ILogger, ConsoleLogger>();
+                Console.SetOut(TextWriter.Synchronized(this.log));
+            }
+
             this.Manager = new MobileDeviceConnectionManager();
             this.Manager.NewMobileDeviceConnection += (sender, args) => this.Device = (WidgetBuilderMobileDevice)args.MobileDevice;
             this.Manager.BeginListening();
@@ -46,7 +55,7 @@ namespace Evritix.Tests
                 }
             }
 
-            this.tcp.ReceiveTimeout = 5000;
+            this.tcp.NoDelay = true;
             this.reader = new StreamReader(this.tcp.GetStream(), Encoding.UTF8);
             Wait(() => this.Device != null);
         }
@@ -55,12 +64,29 @@ namespace Evritix.Tests
 
         public WidgetBuilderMobileDevice Device { get; private set; }
 
+        public string Log
+        {
+            get { return this.log.ToString(); }
+        }
+
         /// <summary>
-        /// Waits up to five seconds for the condition.
+        /// Waits up to five seconds for the condition; the device's tables may change while the
+        /// condition reads them, which counts as not yet.
         /// </summary>
         public static void Wait(Func<bool> condition)
         {
-            if (!SpinWait.SpinUntil(condition, 5000))
+            Func<bool> safe = () =>
+                {
+                    try
+                    {
+                        return condition();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        return false;
+                    }
+                };
+            if (!SpinWait.SpinUntil(safe, 5000))
             {
                 throw new TimeoutException("Condition not met.");
             }
@@ -83,7 +109,20 @@ namespace Evritix.Tests
                 }
 
                 this.received.Clear();
-                foreach (JToken item in JArray.Parse(this.reader.ReadLine()))
+                // Not the socket's receive timeout: under Mono each collection restarts it.
+                var read = this.reader.ReadLineAsync();
+                if (!read.Wait(5000))
+                {
+                    throw new TimeoutException("No line from the library.");
+                }
+
+                string line = read.Result;
+                if (line == null)
+                {
+                    throw new EndOfStreamException();
+                }
+
+                foreach (JToken item in JArray.Parse(line))
                 {
                     this.received.Add((JObject)item);
                 }
@@ -112,15 +151,21 @@ namespace Evritix.Tests
 
         public void Dispose()
         {
-            if (this.Device != null && this.Device.Active)
+            try
             {
-                this.Send("{\"message\":\"disconnect\",\"type\":\"SYN\"}");
-                Wait(() => !this.Device.Active);
+                if (this.Device != null && this.Device.Active)
+                {
+                    this.Send("{\"message\":\"disconnect\",\"type\":\"SYN\"}");
+                    Wait(() => !this.Device.Active);
+                }
             }
-
-            this.Manager.StopListening();
-            Wait(() => !this.Manager.Listening);
-            this.tcp.Close();
+            finally
+            {
+                this.Manager.StopListening();
+                Wait(() => !this.Manager.Listening);
+                this.tcp.Close();
+                Console.SetOut(this.console);
+            }
         }
     }
 }
