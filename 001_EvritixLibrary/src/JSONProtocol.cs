@@ -194,8 +194,9 @@ namespace Evritix.Library
             this.ProcessSensorData();
 
             var incomingData = new List<IDictionary<string, object>>();
-            // Loops while bytes sit on the socket or lines read with them wait in the reader, so a
-            // line still on its way is read by a blocking ReadLine. A null line means the peer closed.
+            // Loops while bytes sit on the socket or lines read with them wait in the reader, so
+            // a line still on its way is read by a blocking ReadLine. A null line means the peer
+            // closed.
             var lineRead = false;
             while (this.connection.StreamDataAvailable || (lineRead && this.inStream.Peek() >= 0))
             {

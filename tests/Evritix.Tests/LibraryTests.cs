@@ -179,6 +179,7 @@ namespace Evritix.Tests
         [Fact]
         public void JsonProtocolReadsObjectLinesAndWritesDataBeforeMessages()
         {
+            Assert.Throws<ArgumentNullException>(() => new DefaultProtocolFactory().WithConnection(null));
             new MobileDeviceConnectionManager();
             var listener = new DefaultConnectionListener();
             listener.Activate();
