@@ -55,7 +55,6 @@ namespace Evritix.Tests
                 }
             }
 
-            this.tcp.NoDelay = true;
             this.reader = new StreamReader(this.tcp.GetStream(), Encoding.UTF8);
             Wait(() => this.Device != null);
         }
