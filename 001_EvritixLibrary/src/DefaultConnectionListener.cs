@@ -38,9 +38,8 @@ namespace Evritix.Library
         {
             get
             {
-                // Lets callers poll without blocking; throws if the listener has not been
-                // activated.
-                return this.tcpListener.Pending();
+                // Lets callers poll without blocking; false while the listener is not active.
+                return this.tcpListener.Server.IsBound && this.tcpListener.Pending();
             }
         }
 
@@ -63,8 +62,20 @@ namespace Evritix.Library
             TcpClient tcpClient = this.tcpListener.AcceptTcpClient();
             // UDP binds to the same local address and port number as the accepted TCP socket, so
             // the phone sends sensor packets there. A second accepted client would try to bind the
-            // same UDP endpoint.
-            var udpClient = new UdpClient((IPEndPoint)tcpClient.Client.LocalEndPoint);
+            // same UDP endpoint; without address reuse, which some runtimes turn on, that fails and
+            // its connection is closed.
+            var udpClient = new UdpClient(tcpClient.Client.AddressFamily);
+            try
+            {
+                udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                udpClient.Client.Bind(tcpClient.Client.LocalEndPoint);
+            }
+            catch (SocketException)
+            {
+                udpClient.Close();
+                tcpClient.Close();
+                throw;
+            }
 
             return new DefaultConnection(tcpClient, udpClient);
         }

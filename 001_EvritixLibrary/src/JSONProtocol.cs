@@ -142,7 +142,7 @@ namespace Evritix.Library
         }
 
         /// <summary>
-        /// Adds without taking the lock, unlike the other overload.
+        /// Adds under the same lock as the other overload.
         /// </summary>
         public void SendData(IDictionary<string, object> data)
         {
@@ -150,7 +150,10 @@ namespace Evritix.Library
             Contract.Requires<ArgumentNullException>(data != null);
             ///////////////////////////////////////////////////////////////////
 
-            this.outputData.Add(data);
+            lock (this.outputData)
+            {
+                this.outputData.Add(data);
+            }
         }
         
         public void SendData(IEnumerable<IDictionary<string, object>> data)
@@ -354,7 +357,8 @@ namespace Evritix.Library
 
         /// <summary>
         /// Turns Json.NET tokens into plain objects: objects become dictionaries, arrays lists,
-        /// numbers float or int. Null and other token types become null.
+        /// numbers float or int (long beyond the int range). Null and other token types become
+        /// null.
         /// </summary>
         private static object ProcessJsonObject(JToken token)
         {
@@ -382,8 +386,11 @@ namespace Evritix.Library
                     // Floats are narrowed to single precision.
                     return token.ToObject<float>();
                 case JTokenType.Integer:
-                    // Integers beyond the int range make this conversion throw.
-                    return token.ToObject<int>();
+                    // Integers beyond the int range stay the long or BigInteger they were read as.
+                    object integer = ((JValue)token).Value;
+                    return integer is long && (long)integer >= int.MinValue && (long)integer <= int.MaxValue
+                        ? (object)(int)(long)integer
+                        : integer;
                 case JTokenType.String:
                     return token.ToObject<string>();
                 default:

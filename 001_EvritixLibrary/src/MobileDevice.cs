@@ -8,6 +8,7 @@ using System.Threading;
 using Evritix.Library.Messages;
 using Evritix.Library.Protocol;
 using Evritix.Library.Sensors;
+using Evritix.Library.Utility;
 using Newtonsoft.Json;
 
 namespace Evritix.Library
@@ -29,6 +30,11 @@ namespace Evritix.Library
         private readonly Dictionary<string, Tuple<IOutput, MobileDeviceCommunications>> availableOutputs = new Dictionary<string, Tuple<IOutput, MobileDeviceCommunications>>();
 
         private readonly Dictionary<string, Tuple<ISensor, MobileDeviceCommunications>> availableSensors = new Dictionary<string, Tuple<ISensor, MobileDeviceCommunications>>();
+
+        /// <summary>
+        /// Guards the three tables, which the update thread and the caller's threads share.
+        /// </summary>
+        private readonly object componentsLock = new object();
 
         private readonly IProtocol protocol;
 
@@ -66,9 +72,9 @@ namespace Evritix.Library
         /// </summary>
         public IEnumerable<IInput> Inputs
         {
-            // A lazy view over the live table, so enumerating it while another thread adds or
-            // removes components can fail.
-            get { return availableInputs.Values.Select(val => val.Item1); }
+            // A copy taken under the lock, so another thread may add or remove components while
+            // it is enumerated.
+            get { lock (componentsLock) { return availableInputs.Values.Select(val => val.Item1).ToList(); } }
         }
 
         /// <summary>
@@ -76,7 +82,7 @@ namespace Evritix.Library
         /// </summary>
         public IEnumerable<IOutput> Outputs
         {
-            get { return availableOutputs.Values.Select(val => val.Item1); }
+            get { lock (componentsLock) { return availableOutputs.Values.Select(val => val.Item1).ToList(); } }
         }
 
         /// <summary>
@@ -84,7 +90,7 @@ namespace Evritix.Library
         /// </summary>
         public IEnumerable<ISensor> Sensors
         {
-            get { return availableSensors.Values.Select(val => val.Item1); }
+            get { lock (componentsLock) { return availableSensors.Values.Select(val => val.Item1).ToList(); } }
         }
 
         /// <summary>
@@ -197,10 +203,13 @@ namespace Evritix.Library
         protected void AddSensor(ISensor sensor)
         {
             
-            AddComponent(availableSensors, sensor, sensor.Identifier);
-            // The lookup comes after AddComponent, so the sensor gets the communications object
-            // chosen there, whether new or shared.
-            sensor.SetCommunications(availableSensors[sensor.Identifier].Item2);
+            lock (componentsLock)
+            {
+                AddComponent(availableSensors, sensor, sensor.Identifier);
+                // The lookup comes after AddComponent, so the sensor gets the communications object
+                // chosen there, whether new or shared.
+                sensor.SetCommunications(availableSensors[sensor.Identifier].Item2);
+            }
         }
 
         /// <summary>
@@ -209,8 +218,11 @@ namespace Evritix.Library
         /// <param name="input">The input to be added.</param>
         protected void AddInput(IInput input)
         {
-            AddComponent(availableInputs, input, input.Identifier);
-            input.SetCommunications(availableInputs[input.Identifier].Item2);
+            lock (componentsLock)
+            {
+                AddComponent(availableInputs, input, input.Identifier);
+                input.SetCommunications(availableInputs[input.Identifier].Item2);
+            }
         }
 
         /// <summary>
@@ -219,8 +231,11 @@ namespace Evritix.Library
         /// <param name="output">The output to be added.</param>
         protected void AddOutput(IOutput output)
         {
-            AddComponent(availableOutputs, output, output.Identifier);
-            output.SetCommunications(availableOutputs[output.Identifier].Item2);
+            lock (componentsLock)
+            {
+                AddComponent(availableOutputs, output, output.Identifier);
+                output.SetCommunications(availableOutputs[output.Identifier].Item2);
+            }
         }
 
         /// <summary>
@@ -231,17 +246,20 @@ namespace Evritix.Library
         {
             Contract.Requires<ArgumentNullException>(identifier != null);
 
-            if (!availableInputs.ContainsKey(identifier))
+            lock (componentsLock)
             {
-                throw new ArgumentException("Not a valid input of the device.");
+                if (!availableInputs.ContainsKey(identifier))
+                {
+                    throw new ArgumentException("Not a valid input of the device.");
+                }
+                // The shared communications object is disabled only when no output or sensor still
+                // uses this identifier.
+                if (!availableOutputs.ContainsKey(identifier) && !availableSensors.ContainsKey(identifier))
+                {
+                    availableInputs[identifier].Item2.Disable();
+                }
+                availableInputs.Remove(identifier);
             }
-            // The shared communications object is disabled only when no output or sensor still
-            // uses this identifier.
-            if (!availableOutputs.ContainsKey(identifier) && !availableSensors.ContainsKey(identifier))
-            {
-                availableInputs[identifier].Item2.Disable();
-            }
-            availableInputs.Remove(identifier);
         }
 
         /// <summary>
@@ -252,16 +270,19 @@ namespace Evritix.Library
         {
             Contract.Requires<ArgumentNullException>(identifier != null);
 
-            if (!availableOutputs.ContainsKey(identifier))
+            lock (componentsLock)
             {
-                throw new ArgumentException("Not a valid output of the device.");
+                if (!availableOutputs.ContainsKey(identifier))
+                {
+                    throw new ArgumentException("Not a valid output of the device.");
+                }
+                // Disable only when no input or sensor still shares this identifier.
+                if (!availableInputs.ContainsKey(identifier) && !availableSensors.ContainsKey(identifier))
+                {
+                    availableOutputs[identifier].Item2.Disable();
+                }
+                availableOutputs.Remove(identifier);
             }
-            // Disable only when no input or sensor still shares this identifier.
-            if (!availableInputs.ContainsKey(identifier) && !availableSensors.ContainsKey(identifier))
-            {
-                availableOutputs[identifier].Item2.Disable();
-            }
-            availableOutputs.Remove(identifier);
         }
 
         /// <summary>
@@ -272,23 +293,26 @@ namespace Evritix.Library
         {
             Contract.Requires<ArgumentNullException>(identifier != null);
 
-            if (!availableSensors.ContainsKey(identifier))
+            lock (componentsLock)
             {
-                throw new ArgumentException("Not a valid sensor of the device.");
+                if (!availableSensors.ContainsKey(identifier))
+                {
+                    throw new ArgumentException("Not a valid sensor of the device.");
+                }
+                Tuple<ISensor, MobileDeviceCommunications> sensorPair = availableSensors[identifier];
+                // An active sensor is stopped before it is removed, so the device stops sending data
+                // for it.
+                if (sensorPair.Item1.Active)
+                {
+                    sensorPair.Item1.Deactivate();
+                }
+                // Disable only when no input or output still shares this identifier.
+                if (!availableInputs.ContainsKey(identifier) && !availableOutputs.ContainsKey(identifier))
+                {
+                    sensorPair.Item2.Disable();
+                }
+                availableSensors.Remove(identifier);
             }
-            Tuple<ISensor, MobileDeviceCommunications> sensorPair = availableSensors[identifier];
-            // An active sensor is stopped before it is removed, so the device stops sending data
-            // for it.
-            if (sensorPair.Item1.Active)
-            {
-                sensorPair.Item1.Deactivate();
-            }
-            // Disable only when no input or output still shares this identifier.
-            if (!availableInputs.ContainsKey(identifier) && !availableOutputs.ContainsKey(identifier))
-            {
-                sensorPair.Item2.Disable();
-            }
-            availableSensors.Remove(identifier);
         }
 
         /// <summary>
@@ -303,10 +327,16 @@ namespace Evritix.Library
         {
             Contract.Requires<ArgumentNullException>(inputData != null);
             Contract.Requires<ArgumentException>(inputData.ContainsKey("source") && inputData["source"] is string);
-            // Data naming an unknown source is dropped without any error.
-            if (availableInputs.ContainsKey(inputData["source"] as string))
+            // Data naming an unknown source is dropped without any error. The lock is not held
+            // while the input's handlers run.
+            Tuple<IInput, MobileDeviceCommunications> input;
+            lock (componentsLock)
             {
-                availableInputs[inputData["source"] as string].Item2.ReceiveInput(inputData);
+                availableInputs.TryGetValue(inputData["source"] as string, out input);
+            }
+            if (input != null)
+            {
+                input.Item2.ReceiveInput(inputData);
             }
         }
 
@@ -314,9 +344,14 @@ namespace Evritix.Library
         {
             Contract.Requires<ArgumentNullException>(sensorData != null);
             Contract.Requires<ArgumentException>(sensorData.ContainsKey("source") && sensorData["source"] is string);
-            if (availableSensors.ContainsKey(sensorData["source"] as string))
+            Tuple<ISensor, MobileDeviceCommunications> sensor;
+            lock (componentsLock)
             {
-                availableSensors[sensorData["source"] as string].Item2.ReceiveInput(sensorData);
+                availableSensors.TryGetValue(sensorData["source"] as string, out sensor);
+            }
+            if (sensor != null)
+            {
+                sensor.Item2.ReceiveInput(sensorData);
             }
         }
 
@@ -324,13 +359,18 @@ namespace Evritix.Library
         // but should ultimately be fine - better than GoTo
         protected virtual void HandleProtocolMessage(ProtocolMessage message)
         {
-            // Each sensor entry must hold "type", "identifier" and a boxed bool "active"; a
-            // missing key or a non-bool throws, which this catch does not handle.
+            // Each sensor entry must hold a string "type" and "identifier" and a boxed bool
+            // "active"; an entry that does not is logged and skipped.
             if (message is AvailableSensorsMessage)
             {
                 AvailableSensorsMessage asMessage = (AvailableSensorsMessage)message;
                 foreach (IDictionary<string, object> sensor in asMessage.Sensors)
                 {
+                    if (!Verify.DictionaryContains<string>(sensor, "type", "identifier") || !Verify.DictionaryContains<bool>(sensor, "active"))
+                    {
+                        Logger.LogWarn("AvailableSensorsMessage: Malformed sensor entry skipped.");
+                        continue;
+                    }
                     try
                     {
                         AddSensor(SensorBindings.GetSensor(sensor["type"] as string, this, sensor["identifier"] as string, (bool)sensor["active"]));

@@ -64,12 +64,23 @@ namespace Evritix.Library
                 return;
 
 			Logger.LogInfo("Started listening for new mobile device connections.");
+			// Called from a handler on the listening thread after StopListening, that thread's loop
+			// simply goes on; any other caller waits for a stopped thread to deactivate its listener.
+			if (listeningthread == Thread.CurrentThread)
+			{
+				keepListening = true;
+				return;
+			}
+			if (listeningthread != null)
+			{
+				listeningthread.Join();
+			}
 			keepListening = true;
-            listeningthread = new Thread(ListenThread);
-            listeningthread.Start();
-			// Listening is set after the thread starts and cleared by the thread itself, so it can
+			// Listening is set before the thread starts and cleared by the thread itself, so it can
 			// lag behind StopListening.
 			Listening = true;
+            listeningthread = new Thread(ListenThread);
+            listeningthread.Start();
         }
 
         /// <summary>
@@ -109,7 +120,18 @@ namespace Evritix.Library
 				}
 				// The accepted connection is passed to the device constructor by the parameter
 				// name "connection", so renaming that parameter breaks resolution.
-				var connection = Kernel.Get<MobileDevice>(new ConstructorArgument("connection",connectionListener.AcceptConnection()));
+				MobileDevice connection;
+				try
+				{
+					connection = Kernel.Get<MobileDevice>(new ConstructorArgument("connection",connectionListener.AcceptConnection()));
+				}
+				catch (Exception e)
+				{
+					// A connection that cannot be accepted or given a device is logged and dropped,
+					// and listening goes on.
+					Logger.LogError("Accepting a mobile device connection failed: " + e.Message);
+					continue;
+				}
 				lock(mobileDevices) { mobileDevices.Add(connection); }
 				Logger.LogInfo("New mobile device connected.");
 				// The handler is copied so that a subscriber removed between the null check and

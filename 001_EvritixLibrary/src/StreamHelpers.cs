@@ -18,14 +18,19 @@ namespace Evritix.Library
             Contract.Requires<ArgumentException>(length > 0);
             var buffer = new byte[length];
 
-            // A single Read call may return fewer bytes than asked, so the result can be shorter
-            // than length.
-            var read = stream.Read(buffer, 0, length); // The number of bytes that have been read, at most length
+            // A single Read call may return fewer bytes than asked, so reading goes on until length
+            // bytes have come or the stream ends.
+            var read = 0; // The number of bytes that have been read, at most length
+            int count;
+            while (read < length && (count = stream.Read(buffer, read, length - read)) > 0)
+            {
+                read += count;
+            }
             if (read == length)
             {
                 return buffer;
             }
-            // Trim the buffer to the number of bytes read
+            // At the end of the stream, trim the buffer to the number of bytes read
             var reducedBuffer = new byte[read];
             Array.Copy(buffer, reducedBuffer, read);
             return reducedBuffer;

@@ -23,6 +23,8 @@ namespace Evritix.Tests
             + "{\"type\":\"Movement.Gyroscope.X\",\"identifier\":\"gyro\",\"active\":false},"
             + "{\"type\":\"Movement.Orientation\",\"identifier\":\"orient\",\"active\":false},"
             + "{\"type\":\"Movement.RotationVector\",\"identifier\":\"rot\",\"active\":true},"
+            + "{\"type\":\"Movement.Accelerometer\",\"identifier\":\"bad\",\"active\":\"yes\"},"
+            + "{\"type\":\"Movement.Accelerometer\",\"active\":false},"
             + "{\"type\":\"Light.Ambient\",\"identifier\":\"light\",\"active\":false}]}";
 
         [Fact]
@@ -32,6 +34,19 @@ namespace Evritix.Tests
             {
                 Assert.NotNull(phone.Next("getSensors"));
                 Assert.Contains("INFO:   New mobile device connected.", phone.Log);
+
+                // Listening starts again at once; a second phone on the same address is refused
+                // and closed, and listening goes on.
+                phone.Manager.StopListening();
+                phone.Manager.BeginListening();
+                using (var second = Phone.Connect())
+                {
+                    var read = second.GetStream().ReadAsync(new byte[1], 0, 1);
+                    Assert.True(read.Wait(5000) && read.Result == 0);
+                }
+
+                Assert.Contains("ERROR:  Accepting a mobile device connection failed", phone.Log);
+                Assert.True(phone.Manager.Listening);
             }
 
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 58008));
@@ -62,12 +77,21 @@ namespace Evritix.Tests
             {
                 phone.Send(Sensors);
                 Phone.Wait(() => phone.Log.Contains("Light.Ambient could not be resolved"));
+                Assert.Equal(2, phone.Log.Split('\n').Count(line => line.Contains("Malformed sensor entry skipped")));
                 var sensors = phone.Device.Sensors.ToDictionary(sensor => sensor.Identifier);
                 Assert.Equal(new[] { "acc", "gyro", "orient", "rot" }, sensors.Keys.OrderBy(key => key));
                 Assert.IsType<Accelerometer>(sensors["acc"]);
                 Assert.IsType<Gyroscope>(sensors["gyro"]);
                 Assert.IsType<Orientation>(sensors["orient"]);
                 Assert.True(sensors["rot"].Active);
+
+                // The sensors can be read while the update thread adds more.
+                phone.Send("{\"message\":\"availableSensors\",\"sensors\":[" + string.Join(",", Enumerable.Range(0, 300).Select(
+                    i => "{\"type\":\"Movement.Gyroscope\",\"identifier\":\"g" + i + "\",\"active\":false}")) + "]}");
+                for (var watch = Stopwatch.StartNew(); phone.Device.Sensors.Count() < 304;)
+                {
+                    Assert.True(watch.ElapsedMilliseconds < 5000);
+                }
             }
         }
 
@@ -188,16 +212,18 @@ namespace Evritix.Tests
                 Phone.Wait(() => listener.ConnectionAvailable);
                 IProtocol protocol = new DefaultProtocolFactory().WithConnection(listener.AcceptConnection());
                 listener.Deactivate();
-                byte[] lines = Encoding.UTF8.GetBytes("{not json\n[{\"a\":1}]\n42\n{\"source\":\"s\",\"f\":1.5,\"i\":2}\n");
+                Assert.False(listener.ConnectionAvailable);
+                byte[] lines = Encoding.UTF8.GetBytes("{not json\n[{\"a\":1}]\n42\n{\"t\":1700000000000}\n{\"source\":\"s\",\"f\":1.5,\"i\":2}\n");
                 phone.GetStream().Write(lines, 0, lines.Length);
                 var inputs = new List<IDictionary<string, object>>();
                 Phone.Wait(() =>
                     {
                         protocol.ProcessData();
                         inputs.AddRange(protocol.GetInputData());
-                        return inputs.Count > 0;
+                        return inputs.Count > 1;
                     });
-                var input = inputs.Single();
+                Assert.Equal(1700000000000L, inputs[0]["t"]);
+                var input = inputs[1];
                 Assert.IsType<float>(input["f"]);
                 Assert.IsType<int>(input["i"]);
 

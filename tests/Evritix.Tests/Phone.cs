@@ -38,23 +38,7 @@ namespace Evritix.Tests
             this.Manager = new MobileDeviceConnectionManager();
             this.Manager.NewMobileDeviceConnection += (sender, args) => this.Device = (WidgetBuilderMobileDevice)args.MobileDevice;
             this.Manager.BeginListening();
-            for (int attempt = 0; this.tcp == null; attempt++)
-            {
-                try
-                {
-                    this.tcp = new TcpClient("127.0.0.1", 58008);
-                }
-                catch (SocketException)
-                {
-                    if (attempt == 100)
-                    {
-                        throw;
-                    }
-
-                    Thread.Sleep(50);
-                }
-            }
-
+            this.tcp = Connect();
             this.reader = new StreamReader(this.tcp.GetStream(), Encoding.UTF8);
             Wait(() => this.Device != null);
         }
@@ -66,6 +50,29 @@ namespace Evritix.Tests
         public string Log
         {
             get { return this.log.ToString(); }
+        }
+
+        /// <summary>
+        /// Connects to 127.0.0.1:58008, trying again while the listener is not yet there.
+        /// </summary>
+        public static TcpClient Connect()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return new TcpClient("127.0.0.1", 58008);
+                }
+                catch (SocketException)
+                {
+                    if (attempt == 100)
+                    {
+                        throw;
+                    }
+
+                    Thread.Sleep(50);
+                }
+            }
         }
 
         /// <summary>

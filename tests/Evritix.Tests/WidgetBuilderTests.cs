@@ -228,6 +228,17 @@ namespace Evritix.Tests
                 led.Send(new Dictionary<string, object> { { "on", true } });
                 JObject output = phone.Next(item => item["destination"] != null);
                 Assert.Equal("{\"destination\":\"led\",\"info\":{\"on\":true}}", output.ToString(Newtonsoft.Json.Formatting.None));
+
+                // Output queued while the update thread sends is neither lost nor sent twice.
+                for (int i = 0; i < 1000; i++)
+                {
+                    led.Send(new Dictionary<string, object> { { "n", i } });
+                }
+
+                for (int i = 0; i < 1000; i++)
+                {
+                    Assert.Equal(i, (int)phone.Next(item => item["destination"] != null)["info"]["n"]);
+                }
             }
         }
 

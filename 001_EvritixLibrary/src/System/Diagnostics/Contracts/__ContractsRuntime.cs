@@ -25,6 +25,9 @@ namespace System.Diagnostics.Contracts {
             if (!condition) {
                 string displayMessage =
                     Internal.ContractHelper.RaiseContractFailedEvent(ContractFailureKind.Precondition, msg, conditionTxt, null);
+                // A handler that marked the failure handled leaves no message, and nothing is thrown.
+                if (displayMessage == null)
+                    return;
                 // To avoid infinite loops when the developer doesn't provide a message argument, they can  
                 // hijack the constructor.  Declaring a custom exception type that hides the (String, String) constructor 
                 // will cause the constructor to try the overload with exactly 1 string.
