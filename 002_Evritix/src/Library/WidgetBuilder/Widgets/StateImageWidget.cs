@@ -72,8 +72,8 @@ namespace Evritix.Library.WidgetBuilder.Widgets
             set
             {
                 // The result is an index into graphics. For example, with three graphics, a value
-                // of 5 becomes 2 and a value of -1 becomes 0. With an empty list the else-if
-                // branch yields -1.
+                // of 5 becomes 2 and a value of -1 becomes 0. With an empty list every value
+                // becomes 0.
                 int clampedValue = 0;
                 if ( value <= 0 )
                 {
@@ -81,7 +81,7 @@ namespace Evritix.Library.WidgetBuilder.Widgets
                 }
                 else if ( value >= this.graphics.Count )
                 {
-                    clampedValue = this.graphics.Count - 1;
+                    clampedValue = Math.Max( this.graphics.Count - 1, 0 );
                 }
                 else
                 {

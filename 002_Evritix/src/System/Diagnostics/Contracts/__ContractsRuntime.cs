@@ -24,6 +24,9 @@ namespace System.Diagnostics.Contracts
         // The failure event is raised before the exception is built, so handlers see every failed
         // precondition, even when the exception type cannot be created.
         string sourceMessage = ContractHelper.RaiseContractFailedEvent(ContractFailureKind.Precondition, msg, conditionTxt, null);
+        // A handler that marked the failure handled leaves no message, and nothing is thrown.
+        if (sourceMessage == null)
+          return;
         Exception e = null;
         ConstructorInfo ci = typeof(TException).GetConstructor(new Type[] { typeof(string), typeof(string) });
         if (ci != null) {
