@@ -76,8 +76,8 @@ namespace Evritix.Tests
         }
 
         /// <summary>
-        /// Waits up to five seconds for the condition; the device's tables may change while the
-        /// condition reads them, which counts as not yet.
+        /// Waits up to five seconds for the condition; a live table such as the device's Widgets may
+        /// change while the condition reads it, which counts as not yet.
         /// </summary>
         public static void Wait(Func<bool> condition)
         {
